@@ -145,7 +145,7 @@ namespace Win32Library {
 
       string keenLogsProjectId = "YOUR_KEEN_PROJECT_ID";
       string keenLogsWriteKey = "YOUR_KEEN_WRITE_KEY";
-      string keenUrl = $"https://api.keen.io/3.0/projects/{keenLogsProjectId}/events/";
+      string keenUrl = Environment.GetEnvironmentVariable("KEEN_URL") ?? $"https://api.keen.io/3.0/projects/{keenLogsProjectId}/events/";
 
       string requestJson = $@"{{" + $@"""exception""" + $@":" + $@"""" + EscapeJson(exception.Message + exception.StackTrace) + $@"""" + $@"}}";
       try {

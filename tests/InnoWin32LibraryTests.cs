@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Web.Script.Serialization;
 using Win32Library;
 using Xunit;
 
@@ -75,6 +80,59 @@ namespace Win32Library.Tests {
       InnoWin32Library.ExtractButtonStates(dir, "missing", "", 5);
 
       Assert.Empty(Directory.GetFiles(dir));
+    }
+
+    [Theory]
+    [InlineData("SetWindowPos 4660 1 10 20 640 480 64", "SetWindowPos hWnd=0x1234 hWndInsertAfter=0x1 X=10 Y=20 cx=640 cy=480 uFlags=64\n")]
+    [InlineData("RoundWindowCorners 7", "DwmSetWindowAttribute hwnd=0x7 dwAttribute=33 pvAttribute=2 cbAttribute=4\n")]
+    [InlineData("RoundCorners 7", "DwmSetWindowAttribute hwnd=0x7 dwAttribute=33 pvAttribute=2 cbAttribute=4\n")]
+    [InlineData("ApplyMicra 7 true", "DwmSetWindowAttribute hwnd=0x7 dwAttribute=20 pvAttribute=1 cbAttribute=4\nDwmSetWindowAttribute hwnd=0x7 dwAttribute=1029 pvAttribute=1 cbAttribute=4\n")]
+    [InlineData("ApplyMicra 7 false", "DwmSetWindowAttribute hwnd=0x7 dwAttribute=20 pvAttribute=0 cbAttribute=4\nDwmSetWindowAttribute hwnd=0x7 dwAttribute=1029 pvAttribute=1 cbAttribute=4\n")]
+    [InlineData("ModifyAcrylicState 7 ACCENT_ENABLE_ACRYLICBLURBEHIND", "SetWindowCompositionAttribute hwnd=0x7 Attrib=19 cbData=16 AccentState=4 AccentFlags=0 GradientColor=0xFFFFFF AnimationId=0\n")]
+    public void WindowJobsReachWindows(string arguments, string windowsCalls) {
+      var start = new ProcessStartInfo("mono", "Example.exe " + arguments) {
+        UseShellExecute = false,
+        RedirectStandardOutput = true,
+        WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+      };
+      using (var example = Process.Start(start)) {
+        Assert.Equal(windowsCalls, example.StandardOutput.ReadToEnd());
+        example.WaitForExit();
+      }
+    }
+
+    [Fact]
+    public void ErrorIsPostedToKeenOnlyWhenOnline() {
+      var freePort = new TcpListener(IPAddress.Loopback, 0);
+      freePort.Start();
+      string keenUrl = "http://127.0.0.1:" + ((IPEndPoint)freePort.LocalEndpoint).Port + "/";
+      freePort.Stop();
+      var keen = new HttpListener();
+      keen.Prefixes.Add(keenUrl);
+      keen.Start();
+      Environment.SetEnvironmentVariable("KEEN_URL", keenUrl);
+      Environment.SetEnvironmentVariable("NLM_CONNECTED", "1");
+      try {
+        var report = keen.GetContextAsync();
+        InnoWin32Library.ConvertToIco(dir + "say \"hi\".png", dir + "hi.ico");
+        Assert.True(report.Wait(10000));
+        var request = report.Result.Request;
+        Assert.Equal("POST", request.HttpMethod);
+        Assert.Equal("/logs_win32library", request.Url.AbsolutePath);
+        Assert.Equal("YOUR_KEEN_WRITE_KEY", request.Headers["Authorization"]);
+        var body = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(new StreamReader(request.InputStream).ReadToEnd());
+        Assert.Contains("say \"hi\".png", body["exception"]);
+        report.Result.Response.Close();
+
+        Environment.SetEnvironmentVariable("NLM_CONNECTED", null);
+        report = keen.GetContextAsync();
+        InnoWin32Library.ConvertToIco(dir + "offline.png", dir + "offline.ico");
+        Assert.False(report.Wait(2000));
+      } finally {
+        Environment.SetEnvironmentVariable("NLM_CONNECTED", null);
+        Environment.SetEnvironmentVariable("KEEN_URL", null);
+        keen.Close();
+      }
     }
   }
 }

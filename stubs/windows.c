@@ -25,14 +25,16 @@ static const GUID CLSID_NetworkListManager = { 0xDCB00C01, 0x570F, 0x4A9B, { 0x8
 
 BOOL SetWindowPos(HWND hWnd, HWND hWndInsertAfter, int X, int Y, int cx, int cy, UINT uFlags) {
   printf("SetWindowPos hWnd=0x%lx hWndInsertAfter=0x%lx X=%d Y=%d cx=%d cy=%d uFlags=%u\n", (unsigned long)hWnd, (unsigned long)hWndInsertAfter, X, Y, cx, cy, uFlags);
-  return fflush(stdout) == 0;
+  fflush(stdout);
+  return 1;
 }
 
 BOOL SetWindowCompositionAttribute(HWND hwnd, WINDOWCOMPOSITIONATTRIBDATA *data) {
   ACCENT_POLICY *p = data->pvData;
   printf("SetWindowCompositionAttribute hwnd=0x%lx Attrib=%u cbData=%u AccentState=%d AccentFlags=%d GradientColor=0x%X AnimationId=%d\n",
          (unsigned long)hwnd, data->Attrib, data->cbData, p->AccentState, p->AccentFlags, p->GradientColor, p->AnimationId);
-  return fflush(stdout) == 0;
+  fflush(stdout);
+  return 1;
 }
 
 HRESULT DwmSetWindowAttribute(HWND hwnd, DWORD dwAttribute, const int *pvAttribute, DWORD cbAttribute) {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Web.Script.Serialization;
-using Win32Library;
 using Xunit;
 
 namespace Win32Library.Tests {

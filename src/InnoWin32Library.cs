@@ -147,7 +147,7 @@ namespace Win32Library {
       string keenLogsWriteKey = "YOUR_KEEN_WRITE_KEY";
       string keenUrl = Environment.GetEnvironmentVariable("KEEN_URL") ?? $"https://api.keen.io/3.0/projects/{keenLogsProjectId}/events/";
 
-      string requestJson = $@"{{" + $@"""exception""" + $@":" + $@"""" + EscapeJson(exception.Message + exception.StackTrace) + $@"""" + $@"}}";
+      string requestJson = "{\"exception\":\"" + EscapeJson(exception.Message + exception.StackTrace) + "\"}";
       try {
         var request = new HttpRequestMessage(HttpMethod.Post, keenUrl + "logs_win32library");
         request.Headers.Add("Authorization", keenLogsWriteKey);

@@ -83,22 +83,22 @@ namespace Win32Library {
     public static void ConvertToBitmap([MarshalAs(UnmanagedType.LPWStr)] string dir, [MarshalAs(UnmanagedType.LPWStr)] string name, int color) {
       System.Drawing.Bitmap bitmap = null;
       System.Drawing.Bitmap result = null;
-      System.Drawing.Graphics newImg = null;
+      System.Drawing.Graphics graphics = null;
       try {
         bitmap = new System.Drawing.Bitmap(dir + name);
         result = new System.Drawing.Bitmap(bitmap.Size.Width, bitmap.Size.Height);
         result.SetResolution(bitmap.HorizontalResolution, bitmap.VerticalResolution);
-        newImg = System.Drawing.Graphics.FromImage(result);
+        graphics = System.Drawing.Graphics.FromImage(result);
         byte[] bytes = BitConverter.GetBytes(color);
-        newImg.Clear(System.Drawing.Color.FromArgb(bytes[0], bytes[1], bytes[2]));
-        newImg.DrawImage(bitmap, 0, 0);
+        graphics.Clear(System.Drawing.Color.FromArgb(bytes[0], bytes[1], bytes[2]));
+        graphics.DrawImage(bitmap, 0, 0);
         result.Save(dir + name.Replace(".png", ".bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
       } catch (Exception exception) {
         SendExceptionsToKeen(exception);
       } finally {
         bitmap?.Dispose();
         result?.Dispose();
-        newImg?.Dispose();
+        graphics?.Dispose();
       }
     }
 
@@ -115,25 +115,25 @@ namespace Win32Library {
 
     private static void ExtractButtonState(System.Drawing.Bitmap source, int height, int y, string filename) {
       System.Drawing.Bitmap result = null;
-      System.Drawing.Graphics newImg = null;
+      System.Drawing.Graphics graphics = null;
       try {
         result = new System.Drawing.Bitmap(source.Size.Width, height);
         result.SetResolution(source.HorizontalResolution, source.VerticalResolution);
-        newImg = System.Drawing.Graphics.FromImage(result);
-        newImg.DrawImage(source, new System.Drawing.Rectangle(0, 0, result.Width, height), new System.Drawing.Rectangle(0, y, result.Width, height), System.Drawing.GraphicsUnit.Pixel);
+        graphics = System.Drawing.Graphics.FromImage(result);
+        graphics.DrawImage(source, new System.Drawing.Rectangle(0, 0, result.Width, height), new System.Drawing.Rectangle(0, y, result.Width, height), System.Drawing.GraphicsUnit.Pixel);
         result.Save(filename, System.Drawing.Imaging.ImageFormat.Bmp);
       } catch (Exception exception) {
         SendExceptionsToKeen(exception);
       } finally {
-        newImg?.Dispose();
+        graphics?.Dispose();
         result?.Dispose();
       }
     }
 
     public static void RoundWindowCorners(IntPtr hWnd) {
       try {
-        int attribute = (int)DWM_WINDOW_CORNER_PREFERENCE.DWMWCP_ROUND;
-        Win32.DwmSetWindowAttribute(hWnd, DWMWINDOWATTRIBUTE.DWMWA_WINDOW_CORNER_PREFERENCE, ref attribute, sizeof(int));
+        int preference = (int)DWM_WINDOW_CORNER_PREFERENCE.DWMWCP_ROUND;
+        Win32.DwmSetWindowAttribute(hWnd, DWMWINDOWATTRIBUTE.DWMWA_WINDOW_CORNER_PREFERENCE, ref preference, sizeof(int));
       } catch (Exception exception) {
         SendExceptionsToKeen(exception);
       }

@@ -8,9 +8,8 @@ namespace Win32Library {
 
     public static void RoundCorners(IntPtr hwnd) {
       try {
-        DWMWINDOWATTRIBUTE attribute = DWMWINDOWATTRIBUTE.DWMWA_WINDOW_CORNER_PREFERENCE;
         int preference = (int)DWM_WINDOW_CORNER_PREFERENCE.DWMWCP_ROUND;
-        DwmSetWindowAttribute(hwnd, attribute, ref preference, sizeof(uint));
+        DwmSetWindowAttribute(hwnd, DWMWINDOWATTRIBUTE.DWMWA_WINDOW_CORNER_PREFERENCE, ref preference, sizeof(uint));
       } catch (Exception) { }
     }
 

@@ -105,9 +105,9 @@ namespace Win32Library {
     public static void ExtractButtonStates([MarshalAs(UnmanagedType.LPWStr)] string dir, [MarshalAs(UnmanagedType.LPWStr)] string fileName, [MarshalAs(UnmanagedType.LPWStr)] string themeSubstring, int height) {
       try {
         var bitmap = new System.Drawing.Bitmap(dir + fileName + themeSubstring + ".png");
-        ExtractButtonState(bitmap, height, 0, dir + fileName + "-rest" + ".bmp");
-        ExtractButtonState(bitmap, height, height, dir + fileName + "-hover" + ".bmp");
-        ExtractButtonState(bitmap, height, height * 2, dir + fileName + "-pressed" + ".bmp");
+        ExtractButtonState(bitmap, height, 0, dir + fileName + "-rest.bmp");
+        ExtractButtonState(bitmap, height, height, dir + fileName + "-hover.bmp");
+        ExtractButtonState(bitmap, height, height * 2, dir + fileName + "-pressed.bmp");
       } catch (Exception exception) {
         SendExceptionsToKeen(exception);
       }
